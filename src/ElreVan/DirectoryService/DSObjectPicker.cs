@@ -61,7 +61,7 @@ namespace ElreVan.DirectoryService
 
         public unsafe DSObjectPicker()
         {
-            this.scopeInit = (_DSOP_SCOPE_INIT_INFO*)0;
+            this.scopeInit = null;
             multiSelect = false;
             // The scope block is zero-filled right after allocation so unset fields read as zero,
             // not leftover heap bytes.
@@ -108,8 +108,7 @@ namespace ElreVan.DirectoryService
         {
             get
             {
-                List<DSObject> selection = selectionList;
-                return selection;
+                return selectionList;
             }
         }
 
@@ -126,7 +125,7 @@ namespace ElreVan.DirectoryService
             if (scopeInit != null)
             {
                 free(scopeInit);
-                scopeInit = (_DSOP_SCOPE_INIT_INFO*)0;
+                scopeInit = null;
             }
         }
 
