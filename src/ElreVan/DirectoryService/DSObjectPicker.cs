@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 
 namespace ElreVan.DirectoryService
 {
@@ -95,7 +94,6 @@ namespace ElreVan.DirectoryService
 
         public bool MultiSelect
         {
-            [param: MarshalAs(UnmanagedType.U1)]
             set {
                 multiSelect = value;
             }
@@ -132,7 +130,7 @@ namespace ElreVan.DirectoryService
 		/// <summary>
 		/// With disposing false only the native block is freed; the managed list is left untouched.
 		/// </summary>
-		protected virtual void Dispose ([MarshalAs(UnmanagedType.U1)] bool disposing) 
+		protected virtual void Dispose (bool disposing) 
 		{
 			if (disposing) 
 			{

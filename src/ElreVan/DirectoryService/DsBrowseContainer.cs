@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 
 namespace ElreVan.DirectoryService
 {
@@ -69,7 +68,7 @@ namespace ElreVan.DirectoryService
         /// <summary>
         /// Both branches release the native browse info, so disposing false frees the same state.
         /// </summary>
-        protected virtual void Dispose ([MarshalAs(UnmanagedType.U1)] bool disposing) 
+        protected virtual void Dispose (bool disposing) 
 		{
 			if (disposing) 
 			{
